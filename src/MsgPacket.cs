@@ -185,6 +185,8 @@ namespace Galrarix.Net
             if (Content == null || Content.Length < 12) return;
 
             byte[] addressBytes = endPoint.Address.GetAddressBytes();
+            // Only a 4-byte IPv4 address reads back; a wider one would be cut short, so it is refused.
+            if (addressBytes.Length != 4) throw new ArgumentException("Only an IPv4 endpoint fits the content.", nameof(endPoint));
             // Clearing first keeps bytes 4-7 zero behind a 4-byte IPv4 address, so the long read
             // back stays within what IPEndPoint(long, int) accepts.
             Array.Clear(Content, 0, 8);

@@ -102,6 +102,10 @@ namespace Galrarix.Net.Tests
             packet.SetIPEndPoint(endPoint);
             Assert.Equal(endPoint, packet.GetIPEndPoint());
 
+            // An IPv6 address does not fit the 8 address bytes: it is refused, not cut short.
+            Assert.Throws<ArgumentException>(() => packet.SetIPEndPoint(new IPEndPoint(IPAddress.Parse("2001:db8::1"), 9000)));
+            Assert.Equal(endPoint, packet.GetIPEndPoint());
+
             packet.Content = new byte[11];
             packet.SetIPEndPoint(endPoint);
             Assert.Equal(new byte[11], packet.Content);
