@@ -64,8 +64,8 @@ namespace Galrarix.Net
             // from 19, 0xfe last, all in machine byte order.
             if (Content != null && Content.Length > 0)
             {
-                buf = new byte[Content.Length + 20];
-                Array.Copy(Content, 0, buf, 19, Content.Length);
+                buf = new byte[Content.Length + FIXED_LENGTH];
+                Array.Copy(Content, 0, buf, INDEX_CONTENT, Content.Length);
             }
             else if (Page > 0)
             {
@@ -81,13 +81,13 @@ namespace Galrarix.Net
             buf[0] = 0xff;
             buf[buf.Length - 1] = 0xfe;
 
-            Array.Copy(BitConverter.GetBytes(this.ID), 0, buf, 1, 8);
+            Array.Copy(BitConverter.GetBytes(this.ID), 0, buf, INDEX_ID, 8);
 
-            buf[9] = (byte)Channel;
-            buf[10] = (byte)Type;
+            buf[INDEX_CHANNEL] = (byte)Channel;
+            buf[INDEX_TYPE] = (byte)Type;
 
-            Array.Copy(BitConverter.GetBytes(this.SendID), 0, buf, 11, 4);
-            Array.Copy(BitConverter.GetBytes(this.ReceID), 0, buf, 15, 4);
+            Array.Copy(BitConverter.GetBytes(this.SendID), 0, buf, INDEX_SENDID, 4);
+            Array.Copy(BitConverter.GetBytes(this.ReceID), 0, buf, INDEX_RECEID, 4);
 
             return buf;
         }
@@ -99,7 +99,7 @@ namespace Galrarix.Net
 
         public static bool IsOK(byte[] msgBuffer)
         {
-            return msgBuffer != null && msgBuffer.Length >= 20 && msgBuffer[0] == 0xff && msgBuffer[msgBuffer.Length - 1] == 0xfe;
+            return msgBuffer != null && msgBuffer.Length >= FIXED_LENGTH && msgBuffer[0] == 0xff && msgBuffer[msgBuffer.Length - 1] == 0xfe;
         }
 
         public static MsgPacket ToPacket(string msgString)
@@ -114,16 +114,16 @@ namespace Galrarix.Net
             if (!IsOK(msgBuffer)) return null;
 
             MsgPacket packet = new MsgPacket();
-            packet.ID = BitConverter.ToInt64(msgBuffer, 1);
-            packet.Channel = (ChannelType)msgBuffer[9];
-            packet.Type = (MsgType)msgBuffer[10];
-            packet.SendID = BitConverter.ToInt32(msgBuffer, 11);
-            packet.ReceID = BitConverter.ToInt32(msgBuffer, 15);
+            packet.ID = BitConverter.ToInt64(msgBuffer, INDEX_ID);
+            packet.Channel = (ChannelType)msgBuffer[INDEX_CHANNEL];
+            packet.Type = (MsgType)msgBuffer[INDEX_TYPE];
+            packet.SendID = BitConverter.ToInt32(msgBuffer, INDEX_SENDID);
+            packet.ReceID = BitConverter.ToInt32(msgBuffer, INDEX_RECEID);
 
-            if (msgBuffer.Length > 20)
+            if (msgBuffer.Length > FIXED_LENGTH)
             {
-                packet.Content = new byte[msgBuffer.Length - 20];
-                Array.Copy(msgBuffer, 19, packet.Content, 0, packet.Content.Length);
+                packet.Content = new byte[msgBuffer.Length - FIXED_LENGTH];
+                Array.Copy(msgBuffer, INDEX_CONTENT, packet.Content, 0, packet.Content.Length);
 
                 // Page is taken from the last four content bytes, so a page-only packet also gets
                 // those four bytes as Content, and with real content Page holds whatever its tail
@@ -153,10 +153,10 @@ namespace Galrarix.Net
 
             // Only ID, Type, SendID and Page are read; Channel and ReceID keep their defaults.
             MsgPacket packet = new MsgPacket();
-            packet.ID = BitConverter.ToInt64(msgBuffer, 1);
-            packet.Type = (MsgType)msgBuffer[10];
+            packet.ID = BitConverter.ToInt64(msgBuffer, INDEX_ID);
+            packet.Type = (MsgType)msgBuffer[INDEX_TYPE];
 
-            packet.SendID = BitConverter.ToInt32(msgBuffer, 11);
+            packet.SendID = BitConverter.ToInt32(msgBuffer, INDEX_SENDID);
             if (msgBuffer.Length >= 24)
             {
                 // Same place ToBytes writes the page: bytes 19-22 of a 24-byte packet.
