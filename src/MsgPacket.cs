@@ -169,7 +169,7 @@ namespace Galrarix.Net
         /// Content layout: address 0-7, port 8-11, total pages 12-15, file length 16-23, UTF-8 file
         /// name from 24.
         /// </summary>
-        public System.Net.IPEndPoint GetIPEndPoint()
+        public IPEndPoint GetIPEndPoint()
         {
             if (Content == null || Content.Length < 12) return null;
 
@@ -179,7 +179,7 @@ namespace Galrarix.Net
             return new IPEndPoint(address, port);
         }
 
-        public void SetIPEndPoint(System.Net.IPEndPoint endPoint)
+        public void SetIPEndPoint(IPEndPoint endPoint)
         {
             // Content must already be at least 12 bytes long; otherwise nothing is written.
             if (Content == null || Content.Length < 12) return;
